@@ -1,0 +1,7 @@
+namespace CoreApi.Message
+{
+    public class ApiAuthorizationRequest
+    {
+        public string Token { get; set; }
+    }
+}

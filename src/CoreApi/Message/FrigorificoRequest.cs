@@ -1,0 +1,6 @@
+namespace CoreApi.Message
+{
+    public class FrigorificoRequest
+    {
+    }
+}

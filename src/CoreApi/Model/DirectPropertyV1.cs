@@ -1,0 +1,6 @@
+namespace CoreApi.Model
+{
+    public class DirectPropertyV1 : PropertyJsonBase
+    {
+    }
+}

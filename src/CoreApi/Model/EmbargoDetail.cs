@@ -1,0 +1,7 @@
+namespace CoreApi.Model
+{
+    public class EmbargoDetail
+    {
+        public string Type { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace CoreApi.Model
+{
+    public class SlaughterhouseJsonBase
+    {
+        public string Sif { get; set; }
+    }
+}
