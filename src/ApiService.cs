@@ -233,7 +233,7 @@ namespace BraroTor
                         System.Console.WriteLine("Response: ");
                         Console.WriteLine(JsonConvert.SerializeObject(response, new JsonSerializerSettings { ContractResolver = this.outputContractResolver }));
                         System.Console.WriteLine("");
-                        return null;
+                        return response.Response;
                     }
                 }
                 if (returnList != null)
