@@ -86,7 +86,7 @@ namespace BraroTor.Stubs
                 app.MapGet($"/api/{version}/propriedade", (HttpRequest request) =>
                 {
                     var (start, end) = Period(request);
-                    var cars = Page(request, "carnumbers", data["properties"].Select(p => (string)p["carNumber"]), out var pageNum, out var hasMore);
+                    var cars = Page(request, "carnumbers", CarNumbers(), out var pageNum, out var hasMore);
                     return Json(new BaseResponse<PropertyRequest, PropertyResponse<PropertyJsonBase>>
                     {
                         Request = new PropertyRequest(),
@@ -112,7 +112,7 @@ namespace BraroTor.Stubs
             {
                 var (start, end) = Period(request);
                 var csv = new StringBuilder("CarNumber,Embargo,Suppliers\n");
-                foreach (var car in request.Query["carNumbers"].Where(car => data["properties"].Any(p => (string)p["carNumber"] == car)))
+                foreach (var car in request.Query["carNumbers"].Where(CarNumbers().Contains))
                 {
                     csv.Append($"{car},{Embargo(car)},{Suppliers(car, start, end).Count()}\n");
                 }
@@ -158,6 +158,11 @@ namespace BraroTor.Stubs
             pageNum = int.TryParse(request.Query["pageNum"], out var num) ? num : 1;
             hasMore = asked.Count > pageNum * PageSize;
             return asked.Skip((pageNum - 1) * PageSize).Take(PageSize).ToList();
+        }
+
+        private IEnumerable<string> CarNumbers()
+        {
+            return data["properties"].Select(p => (string)p["carNumber"]);
         }
 
         private List<string> Embargos(string car)
