@@ -114,7 +114,7 @@ namespace BraroTor
                         System.Console.WriteLine("Response: ");
                         Console.WriteLine(JsonConvert.SerializeObject(response, new JsonSerializerSettings { ContractResolver = this.outputContractResolver }));
                         System.Console.WriteLine("");
-                        return;
+                        if (!repeat) return;
                     }
                 }
                 using (StreamWriter file = File.CreateText(outputFile))
@@ -160,6 +160,7 @@ namespace BraroTor
                 case ("v21"):
 
                     var response = GetSlaughterhouseInformation<SlaughterhouseV21>("v21/frigorifico", sifs, outputFile, carNumbers, bpStartDate, bpEndDate);
+                    if (response == null || !response.Slaughterhouses.Any()) break;
                     var embargoDetailsList = response.Slaughterhouses.First().Suppliers.SelectMany(x => x.Suppliers.Where(y => y.Embargo == "Sim" && y.Embargos.Any(z => z.Type.ToLower() == "list")).Select(y => $"{x.CarNumber},{y.CarNumber}").Distinct()).ToList();
                     Console.WriteLine($"Distinct List Embargos: {embargoDetailsList.Where(x => !String.IsNullOrWhiteSpace(x)).Distinct().Count()}");
 
@@ -233,7 +234,7 @@ namespace BraroTor
                         System.Console.WriteLine("Response: ");
                         Console.WriteLine(JsonConvert.SerializeObject(response, new JsonSerializerSettings { ContractResolver = this.outputContractResolver }));
                         System.Console.WriteLine("");
-                        return response.Response;
+                        if (!repeat) return returnList.First().Response;
                     }
                 }
                 if (returnList != null)

@@ -228,7 +228,10 @@ namespace BraroTor
                 {
                     Console.WriteLine("Error: [-out] Parameter must be a valid directory");
                 }
-                worker.DownloadPropertySummaryFileAsync(cars, outFolderPath, bp, ep).Wait();
+                else
+                {
+                    worker.DownloadPropertySummaryFileAsync(cars, outFolderPath, bp, ep).Wait();
+                }
             }
             else if (slaughterhouseSummaryOption )
             {
@@ -236,7 +239,10 @@ namespace BraroTor
                 {
                     Console.WriteLine("Error: [-out] Parameter must be a valid directory");
                 }
-                worker.DownloadSlaughterhouseSummaryFileAsync(carriers.FirstOrDefault(), outFolderPath, cars, bp, ep).Wait();
+                else
+                {
+                    worker.DownloadSlaughterhouseSummaryFileAsync(carriers.FirstOrDefault(), outFolderPath, cars, bp, ep).Wait();
+                }
             }
             else
             {

@@ -30,7 +30,12 @@ namespace BraroTor.Tests
 
         private static JObject Printed(string output)
         {
-            return JObject.Parse(output.Split('\n').First(line => line.StartsWith("{")));
+            return PrintedPages(output).First();
+        }
+
+        private static List<JObject> PrintedPages(string output)
+        {
+            return output.Split('\n').Where(line => line.StartsWith("{")).Select(JObject.Parse).ToList();
         }
 
         [Fact]
@@ -48,15 +53,15 @@ namespace BraroTor.Tests
         [InlineData("v10", false, false)]
         [InlineData("v20", true, false)]
         [InlineData("v21", true, true)]
-        public void PropriedadePrintsTheFirstPageInTheShapeOfItsVersion(string version, bool hasEmbargos, bool hasSuppliers)
+        public void PropriedadePrintsEveryPageInTheShapeOfItsVersion(string version, bool hasEmbargos, bool hasSuppliers)
         {
-            var output = stub.Run(stub.Options(version), "-propriedade", $"{Car1},{Car2}", Car3, Car4);
+            var output = stub.Run(stub.Options(version), "-propriedade", $"{Car1},{Car2}", Car3, Car4, Car5);
 
             Assert.Contains($"Requesting information from /api/{version}/propriedade?", output);
-            Assert.DoesNotContain("page 2", output);
-            var page = Printed(output)["Response"];
-            Assert.True((bool)page["HasMore"]);
-            Assert.Equal(new[] { Car1, Car2 }, page["Properties"].Select(p => (string)p["CarNumber"]));
+            var pages = PrintedPages(output);
+            Assert.Equal(new[] { Car1, Car2, Car3, Car4, Car5 }, pages.SelectMany(p => p["Response"]["Properties"]).Select(p => (string)p["CarNumber"]));
+            Assert.False((bool)pages.Last()["Response"]["HasMore"]);
+            var page = pages[0]["Response"];
             Assert.Equal("Sim", (string)page["Properties"][0]["Embargo"]);
             Assert.Equal(hasEmbargos, page["Properties"][0]["Embargos"] != null);
             Assert.Equal(hasSuppliers, page["Properties"][0]["Suppliers"] != null);
@@ -81,6 +86,19 @@ namespace BraroTor.Tests
             Assert.Contains("Distinct List Embargos: 2\n", output);
             Assert.Contains("Distinct Map Embargos: 2\n", output);
             Assert.Contains($"Distinct Embargos: 3\n{Car1},{Car2}\n{Car1},{Car4}\n{Car3},{Car1}\n", output);
+        }
+
+        [Fact]
+        public void FrigorificoV21PrintsEveryPageAndCountsTheFirstSlaughterhouseOrNone()
+        {
+            var output = stub.Run(stub.Options(), "-frigorifico", "1001,2002,3003");
+
+            Assert.Equal(new[] { "1001", "2002", "3003" }, PrintedPages(output).SelectMany(p => p["Response"]["Slaughterhouses"]).Select(s => (string)s["Sif"]));
+            Assert.Contains("Distinct Embargos: 6\n", output);
+
+            output = stub.Run(stub.Options(), "-frigorifico", "9999");
+            Assert.Empty(Printed(output)["Response"]["Slaughterhouses"]);
+            Assert.DoesNotContain("Distinct", output);
         }
 
         [Fact]
@@ -141,9 +159,13 @@ namespace BraroTor.Tests
         [InlineData("The property option requires one or more car numbers to be specified.", "-propriedade")]
         [InlineData("The slaughterhouse option requires one or more car numbers to be specified.", "-frigorifico")]
         [InlineData("No valid option selected")]
+        [InlineData("Error: [-out] Parameter must be a valid directory", "-propriedade-resumo", Car1)]
+        [InlineData("Error: [-out] Parameter must be a valid directory", "-frigorifico-resumo", "1001", "-out", "missing")]
         public void ProgramChecksItsOptions(string message, params string[] args)
         {
-            Assert.StartsWith(message + "\n", stub.Run(stub.Options(), args));
+            var output = stub.Run(stub.Options(), args);
+            Assert.StartsWith(message + "\n", output);
+            Assert.DoesNotContain("Requesting information", output);
         }
     }
 }
