@@ -51,7 +51,7 @@ namespace BraroTor
             string outFolderPath = "";
 
             var cars = new List<string>();
-            var carriers = new List<string>();
+            var sifs = new List<string>();
 
             var frigoText = false;
             var outText = false;
@@ -67,8 +67,8 @@ namespace BraroTor
 
             foreach (var arg in args)
             {
-                var arg2 = arg.ToLower().Trim();
-                if (arg2 == "-property" || arg2 == "-propriedade")
+                var normalizedArg = arg.ToLower().Trim();
+                if (normalizedArg == "-property" || normalizedArg == "-propriedade")
                 {
                     carOption = true;
                     carText = true;
@@ -77,7 +77,7 @@ namespace BraroTor
 
                     frigoOption = false;
                 }
-                else if (arg2 == "-slaughterhouse" || arg2 == "-frigorifico")
+                else if (normalizedArg == "-slaughterhouse" || normalizedArg == "-frigorifico")
                 {
                     frigoOption = true;
                     carOption = false;
@@ -86,7 +86,7 @@ namespace BraroTor
                     frigoText = true;
                     outText = false;
                 }
-                else if (arg2 == "-property-summary" || arg2 == "-propriedade-resumo")
+                else if (normalizedArg == "-property-summary" || normalizedArg == "-propriedade-resumo")
                 {
                     frigoOption = false;
                     carOption = false;
@@ -95,7 +95,7 @@ namespace BraroTor
                     outText = false;
                     summaryOption = true;
                 }
-                else if (arg2 == "-slaughterhouse-summary" || arg2 == "-frigorifico-resumo")
+                else if (normalizedArg == "-slaughterhouse-summary" || normalizedArg == "-frigorifico-resumo")
                 {
                     frigoOption = false;
                     carOption = false;
@@ -105,7 +105,7 @@ namespace BraroTor
                     summaryOption = false;
                     slaughterhouseSummaryOption = true;
                 }
-                else if (arg2 == "-car")
+                else if (normalizedArg == "-car")
                 {
                     carOption = false;
                     carText = true;
@@ -113,26 +113,26 @@ namespace BraroTor
                     outText = false;
                     summaryOption = false;
                 }
-                else if (arg2 == "-out")
+                else if (normalizedArg == "-out")
                 {
                     carText = false;
                     outText = true;
                 }
-                else if (arg2 == "-bp-start")
+                else if (normalizedArg == "-bp-start")
                 {
                     carText = false;
                     outText = false;
                     bpText = true;
                     epText = false;
                 }
-                else if (arg2 == "-bp-end")
+                else if (normalizedArg == "-bp-end")
                 {
                     carText = false;
                     outText = false;
                     bpText = false;
                     epText = true;
                 }
-                else if (arg2 == "-information" || arg2 == "-informacao")
+                else if (normalizedArg == "-information" || normalizedArg == "-informacao")
                 {
                     infoOption = true;
                     carText = false;
@@ -142,12 +142,12 @@ namespace BraroTor
 
                 else if (frigoText)
                 {
-                    var values = arg2.Split(',').ToList();
+                    var values = normalizedArg.Split(',').ToList();
                     foreach (var value in values)
                     {
                         if (!string.IsNullOrWhiteSpace(value))
                         {
-                            carriers.Add(value.Trim().ToUpper());
+                            sifs.Add(value.Trim().ToUpper());
                         }
                     }
                     frigoText = false;
@@ -155,7 +155,7 @@ namespace BraroTor
 
                 else if (carText)
                 {
-                    var values = arg2.Split(',').ToList();
+                    var values = normalizedArg.Split(',').ToList();
                     foreach (var value in values)
                     {
                         if (!string.IsNullOrWhiteSpace(value))
@@ -167,18 +167,18 @@ namespace BraroTor
 
                 else if (outText)
                 {
-                    outFolderPath = arg2;
+                    outFolderPath = normalizedArg;
                 }
                 else if (bpText)
                 {
-                    if (DateTime.TryParse(arg2, out var bpconv))
+                    if (DateTime.TryParse(normalizedArg, out var bpconv))
                     {
                         bp = bpconv;
                     }
                 }
                 else if (epText)
                 {
-                    if (DateTime.TryParse(arg2, out var epconv))
+                    if (DateTime.TryParse(normalizedArg, out var epconv))
                     {
                         ep = epconv;
                     }
@@ -187,8 +187,8 @@ namespace BraroTor
 
             #endregion
 
-            var sw1 = new System.Diagnostics.Stopwatch();
-            sw1.Start();
+            var stopwatch = new System.Diagnostics.Stopwatch();
+            stopwatch.Start();
 
             // Create service provider
             var serviceProvider = services.BuildServiceProvider();
@@ -209,9 +209,9 @@ namespace BraroTor
             }
             else if (frigoOption)
             {
-                if (carriers.Any())
+                if (sifs.Any())
                 {
-                    worker.GetSlaughterhouseInformation(carriers, outFolderPath, cars, bp, ep);
+                    worker.GetSlaughterhouseInformation(sifs, outFolderPath, cars, bp, ep);
                 }
                 else
                 {
@@ -241,7 +241,7 @@ namespace BraroTor
                 }
                 else
                 {
-                    worker.DownloadSlaughterhouseSummaryFileAsync(carriers.FirstOrDefault(), outFolderPath, cars, bp, ep).Wait();
+                    worker.DownloadSlaughterhouseSummaryFileAsync(sifs.FirstOrDefault(), outFolderPath, cars, bp, ep).Wait();
                 }
             }
             else
@@ -249,8 +249,8 @@ namespace BraroTor
                 Console.WriteLine("No valid option selected");
             }
 
-            sw1.Stop();
-            Console.WriteLine($"Got response in {sw1.ElapsedMilliseconds} ms");
+            stopwatch.Stop();
+            Console.WriteLine($"Got response in {stopwatch.ElapsedMilliseconds} ms");
         }
     }
 }
