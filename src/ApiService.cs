@@ -99,7 +99,7 @@ namespace BraroTor
                     returnList.Add(response);
                     if (response.Response != null && response.Success)
                     {
-                        System.Console.WriteLine("Received response for page " + response.Response.PageNum.ToString());
+                        System.Console.WriteLine("Received response for page " + response.Response.PageNum);
                         repeat = response.Response.HasMore;
                         additionalParameters["pageNum"] = new List<string> { (response.Response.PageNum + 1).ToString() };
                     }

@@ -47,7 +47,7 @@ namespace BraroTor
                 url += $"/{id}";
 
             var response = http.GetAsync(url).Result;
-            var json = response.Content.ReadAsStringAsync().Result.ToString();
+            var json = response.Content.ReadAsStringAsync().Result;
 
             return JsonConvert.DeserializeObject<T>(json, this.serverJsonResponseSettings);
         }
@@ -81,7 +81,7 @@ namespace BraroTor
             {
                 throw new Exception($"Server Responded: {(int)response.StatusCode} - {response.ReasonPhrase}");
             }
-            var json = response.Content.ReadAsStringAsync().Result.ToString();
+            var json = response.Content.ReadAsStringAsync().Result;
 
             return JsonConvert.DeserializeObject<T>(json, this.serverJsonResponseSettings);
 

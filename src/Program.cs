@@ -4,11 +4,9 @@ using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Web;
-using CoreApi;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Options;
-using Newtonsoft.Json;
 
 namespace BraroTor
 {
@@ -30,7 +28,7 @@ namespace BraroTor
         {
             // Build configuration
             var config = new ConfigurationBuilder()
-                .SetBasePath(Directory.GetCurrentDirectory().ToString() + "//properties")
+                .SetBasePath(Directory.GetCurrentDirectory() + "//properties")
                 .AddJsonFile("appsettings.json", true, true)
                 .Build();
 
@@ -61,9 +59,6 @@ namespace BraroTor
 
             DateTime? bp = null;
             DateTime? ep = null;
-
-            var jsonSettings = new JsonSerializerSettings();
-            jsonSettings.ContractResolver = PortugueseContractResolver.Instance;
 
             foreach (var arg in args)
             {
